@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using BepInEx;
+using BepInEx.Configuration;
+
+namespace soldavex.ModSdk
+{
+    public class ServerConfiguration
+    {
+        private ConfigFile config;
+        private FileSystemWatcher watcher;
+
+        public static ServerConfiguration Instance { get; } = new ServerConfiguration();
+
+        public void Setup(ConfigFile config, BaseUnityPlugin plugin)
+        {
+            this.config = config;
+        }
+
+        public void CreateConfigWatcher()
+        {
+            watcher?.Dispose();
+            watcher = new FileSystemWatcher(Path.GetDirectoryName(config.ConfigFilePath), Path.GetFileName(config.ConfigFilePath));
+            watcher.Changed += (s, e) =>
+            {
+                // A half-written file can fail to parse; the write's next event reloads it.
+                try
+                {
+                    config.Reload();
+                }
+                catch (Exception ex)
+                {
+                    UnityEngine.Debug.Log(ex.Message);
+                }
+            };
+            watcher.EnableRaisingEvents = true;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace soldavex.ModSdk
+{
+    public static class Utils
+    {
+        public static string UnClonifiedName(string name) => name.Replace("(Clone)", "");
+    }
+}
