@@ -21,19 +21,23 @@ namespace soldavex.ModSdk
         {
             watcher?.Dispose();
             watcher = new FileSystemWatcher(Path.GetDirectoryName(config.ConfigFilePath), Path.GetFileName(config.ConfigFilePath));
-            watcher.Changed += (s, e) =>
-            {
-                // A half-written file can fail to parse; the write's next event reloads it.
-                try
-                {
-                    config.Reload();
-                }
-                catch (Exception ex)
-                {
-                    UnityEngine.Debug.Log(ex.Message);
-                }
-            };
+            // Editors often save by renaming a new file over the old one.
+            watcher.Changed += Reload;
+            watcher.Renamed += Reload;
             watcher.EnableRaisingEvents = true;
+        }
+
+        private void Reload(object sender, FileSystemEventArgs e)
+        {
+            // A half-written file can fail to parse; the write's next event reloads it.
+            try
+            {
+                config.Reload();
+            }
+            catch (Exception ex)
+            {
+                UnityEngine.Debug.Log(ex.Message);
+            }
         }
     }
 }
