@@ -1,4 +1,4 @@
-// The host's part: loads the plugin as the loader does, then acts out one game event a line.
+// The host's part: loads the plugin as the loader does, then acts out a game event a line.
 using soldavex.ValheimMods;
 using UnityEngine;
 using static System.Console;
@@ -11,7 +11,7 @@ for (string line; (line = ReadLine()) != null;)
     switch (words[0])
     {
         case "hit":
-            var character = new GameObject("character").AddComponent<Character>();
+            var character = new GameObject("wolf").AddComponent<Character>();
             var aoe = new GameObject("aoe").AddComponent<Aoe>();
             aoe.gameObject.transform.parent = new GameObject(words[1]).transform;
             aoe.m_damage.m_pierce = float.Parse(words[2]);
@@ -29,7 +29,7 @@ for (string line; (line = ReadLine()) != null;)
             player.m_selectedPiece.m_groundOnly = true;
             player.SetupPlacementGhost();
             var ghost = player.m_placementGhost.GetComponent<Piece>();
-            WriteLine($"groundOnly {ghost.m_groundOnly}, notOnTiltingSurface {ghost.m_notOnTiltingSurface}, notOnWood {ghost.m_notOnWood}");
+            WriteLine($"{ghost.m_groundOnly} {ghost.m_notOnTiltingSurface} {ghost.m_notOnWood}");
             break;
         case "unload":
             Object.Destroy(loader);

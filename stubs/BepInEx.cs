@@ -1,5 +1,4 @@
-// Stand-in for the BepInEx loader and its config file (BepInEx is not served): only the members
-// that the plugin calls, with a config file that is really read and written.
+// Stand-in for the BepInEx loader and its config file: the members that are called.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,13 +10,9 @@ using UnityEngine;
 
 namespace BepInEx
 {
-    [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-        }
+        public BepInPlugin(string GUID, string Name, string Version) => this.GUID = GUID;
 
         public string GUID { get; }
     }
@@ -114,30 +109,26 @@ namespace BepInEx.Configuration
     {
         public ConfigDefinition Definition { get; internal set; }
 
-        public abstract object BoxedValue { get; }
+        public object BoxedValue { get; protected set; }
 
         internal abstract void SetSerialized(string text);
     }
 
     public class ConfigEntry<T> : ConfigEntryBase
     {
-        private T value;
-
         public event EventHandler SettingChanged;
 
         public T Value
         {
-            get => value;
+            get => (T)BoxedValue;
             set
             {
-                if (EqualityComparer<T>.Default.Equals(this.value, value))
+                if (Equals(BoxedValue, value))
                     return;
-                this.value = value;
+                BoxedValue = value;
                 SettingChanged?.Invoke(this, new SettingChangedEventArgs { ChangedSetting = this });
             }
         }
-
-        public override object BoxedValue => Value;
 
         internal override void SetSerialized(string text) => Value = (T)(typeof(T).IsEnum
             ? Enum.Parse(typeof(T), text)

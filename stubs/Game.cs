@@ -1,5 +1,4 @@
-// Stand-in for the game's own classes (the game is not rebuilt): the fields and the four methods
-// that the plugin patches, doing just enough for the patches to show their effect.
+// Stand-in for the game's own classes: the members that are called.
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -34,10 +33,8 @@ public class Aoe : MonoBehaviour
 
 public class Piece : MonoBehaviour
 {
-    public Requirement[] m_resources = new Requirement[0];
-    public bool m_groundOnly;
-    public bool m_notOnTiltingSurface;
-    public bool m_notOnWood;
+    public Requirement[] m_resources;
+    public bool m_groundOnly, m_notOnTiltingSurface, m_notOnWood;
 
     public class Requirement
     {

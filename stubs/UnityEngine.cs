@@ -1,5 +1,4 @@
-// Stand-in for Unity's UnityEngine (the engine is the host and is not rebuilt): only the members
-// that the plugin and its host call.
+// Stand-in for Unity's UnityEngine: the members that are called.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,10 +10,7 @@ namespace UnityEngine
     {
         public virtual string name { get; set; }
 
-        public static void Destroy(GameObject obj)
-        {
-            obj.components.ForEach(c => c.Send("OnDestroy"));
-        }
+        public static void Destroy(GameObject obj) => obj.components.ForEach(c => c.Send("OnDestroy"));
     }
 
     public class GameObject : Object

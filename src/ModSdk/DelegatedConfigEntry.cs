@@ -8,9 +8,7 @@ namespace soldavex.ModSdk
         private readonly EventHandler changed;
         private ConfigEntry<T> configEntry;
 
-        public DelegatedConfigEntry(bool sourcedFromServer) : this(null, sourcedFromServer)
-        {
-        }
+        public DelegatedConfigEntry(bool sourcedFromServer) : this(null, sourcedFromServer) { }
 
         public DelegatedConfigEntry(EventHandler changed, bool sourcedFromServer)
         {

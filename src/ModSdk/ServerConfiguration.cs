@@ -21,7 +21,7 @@ namespace soldavex.ModSdk
         {
             watcher?.Dispose();
             watcher = new FileSystemWatcher(Path.GetDirectoryName(config.ConfigFilePath), Path.GetFileName(config.ConfigFilePath));
-            // Editors often save by renaming a new file over the old one.
+            // Editors often save by renaming a new file over the old.
             watcher.Changed += Reload;
             watcher.Renamed += Reload;
             watcher.EnableRaisingEvents = true;
@@ -29,15 +29,9 @@ namespace soldavex.ModSdk
 
         private void Reload(object sender, FileSystemEventArgs e)
         {
-            // A half-written file can fail to parse; the write's next event reloads it.
-            try
-            {
-                config.Reload();
-            }
-            catch (Exception ex)
-            {
-                UnityEngine.Debug.Log(ex.Message);
-            }
+            // A half-written file may not parse; the write's next event reloads it.
+            try { config.Reload(); }
+            catch (Exception ex) { UnityEngine.Debug.Log(ex.Message); }
         }
     }
 }
