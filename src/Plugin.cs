@@ -158,7 +158,7 @@ namespace soldavex.ValheimMods
                 GameObject ghost = __instance.m_placementGhost;
                 // The ghost name is compared without UnClonifiedName, so it must equal a
                 // configured key exactly.
-                if (ghost != null && s_stakes.ContainsKey(ghost.name))
+                if (Cfg.allowOnStone.Value && ghost != null && s_stakes.ContainsKey(ghost.name))
                 {
                     var Piece = ghost.GetComponent<Piece>();
                     Piece.m_groundOnly = false;

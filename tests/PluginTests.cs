@@ -1,25 +1,60 @@
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using soldavex.ModSdk;
 using soldavex.ValheimMods;
 using UnityEngine;
 using Xunit;
 
 public class PluginTests
 {
-    static PluginTests() => new GameObject("loader").AddComponent<BetterStakes>();
-
-    static float Hit(string root, float damage)
+    static PluginTests()
     {
-        var character = new GameObject("target").AddComponent<Character>();
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE"); // decimal comma
+        new GameObject("loader").AddComponent<BetterStakes>();
+    }
+
+    public PluginTests() => Configure("piece_sharpstakes,3.0;piece_zero,0");
+
+    static void Configure(string stakes, string stone = "True", string level = "Info", bool reload = true)
+    {
+        var config = BetterStakes.GetInstance().Config;
+        File.WriteAllText(config.ConfigFilePath,
+            $"[Utility]\nLogLevel = {level}\n[Placement]\nAllow On Stone = {stone}\n[Stakes]\nStake Pieces = {stakes}");
+        if (reload)
+            config.Reload();
+    }
+
+    static float Hit(string root)
+    {
+        var character = new GameObject("wolf").AddComponent<Character>();
         var aoe = new GameObject("aoe").AddComponent<Aoe>();
         aoe.gameObject.transform.parent = new GameObject(root).transform;
-        aoe.m_damage.m_pierce = damage;
+        aoe.m_damage.m_pierce = 10;
         aoe.OnHit(character);
         return 100 - character.m_health;
     }
 
-    [Fact]
-    public void StakeHitsAreMultiplied()
+    static Piece Place(string name)
     {
-        Assert.Equal(30, Hit("piece_sharpstakes(Clone)", 10));
-        Assert.Equal(10, Hit("wolf", 10));
+        var player = new GameObject("player").AddComponent<Player>();
+        player.m_selectedPiece = new GameObject(name).AddComponent<Piece>();
+        player.m_selectedPiece.m_groundOnly = true;
+        player.SetupPlacementGhost();
+        return player.m_placementGhost.GetComponent<Piece>();
+    }
+
+    [Fact]
+    public void StakeHitsAreMultipliedOnce() =>
+        Assert.Equal(new float[] { 30, 10, 0 }, new[] { "piece_sharpstakes(Clone)", "wolf", "piece_zero" }.Select(Hit));
+
+    [Fact]
+    public void StakeGhostsArePlaceableOnStone()
+    {
+        var ghost = Place("piece_sharpstakes");
+        Assert.Equal((false, true, true), (ghost.m_groundOnly, ghost.m_notOnTiltingSurface, ghost.m_notOnWood));
+        Assert.True(Place("piece_sharpstakes(Clone)").m_groundOnly);
+        Configure("piece_sharpstakes,3.0", "False");
+        Assert.True(Place("piece_sharpstakes").m_groundOnly);
     }
 }
