@@ -49,6 +49,26 @@ public class PluginTests
         Assert.Equal(new float[] { 30, 10, 0 }, new[] { "piece_sharpstakes(Clone)", "wolf", "piece_zero" }.Select(Hit));
 
     [Fact]
+    public void StakePiecesSettingSkipsBadEntries()
+    {
+        Configure(" piece_a , 2.0;piece_b;piece_c,x;piece_d,1,2;piece_a,4;piece_e,5.0");
+        Assert.Equal(new float[] { 20, 50, 10, 10, 10, 10 },
+            new[] { "piece_a", "piece_e", "piece_b", "piece_c", "piece_d", "piece_sharpstakes" }.Select(Hit));
+    }
+
+    [Fact]
+    public void StakesRecoverAllResources()
+    {
+        foreach (var name in new[] { "piece_sharpstakes", "wood_wall" })
+        {
+            var piece = new GameObject(name).AddComponent<Piece>();
+            piece.m_resources = new[] { new Piece.Requirement(), new Piece.Requirement() };
+            piece.DropResources();
+            Assert.All(piece.m_resources, r => Assert.Equal(name != "wood_wall", r.m_recover));
+        }
+    }
+
+    [Fact]
     public void StakeGhostsArePlaceableOnStone()
     {
         var ghost = Place("piece_sharpstakes");
@@ -56,5 +76,23 @@ public class PluginTests
         Assert.True(Place("piece_sharpstakes(Clone)").m_groundOnly);
         Configure("piece_sharpstakes,3.0", "False");
         Assert.True(Place("piece_sharpstakes").m_groundOnly);
+    }
+
+    [Fact]
+    public void FileEditsApplyWhileRunning()
+    {
+        Configure("piece_sharpstakes,7.0", level: "Debug", reload: false);
+        for (int i = 0; i < 100 && Hit("piece_sharpstakes") != 70; i++)
+            System.Threading.Thread.Sleep(50);
+        Assert.Equal(70, Hit("piece_sharpstakes"));
+        Assert.Equal(Logging.LogLevels.Debug, BetterStakes.Log.LogLevel);
+    }
+
+    [Fact]
+    public void UnloadingRemovesThePatches()
+    {
+        Object.Destroy(BetterStakes.GetInstance().gameObject);
+        Assert.Equal(10, Hit("piece_sharpstakes"));
+        new GameObject("loader").AddComponent<BetterStakes>();
     }
 }
