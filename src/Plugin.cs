@@ -103,10 +103,16 @@ namespace soldavex.ValheimMods
                 if (s_stakes.ContainsKey(resource))
                 {
                     Log.Debug("Setting stake multiplier");
-                    // The multiplier handed off here stays pending until the next Character.Damage
-                    // call, whichever character or source that call is for.
+                    // The multiplier handed off here applies only to a Character.Damage call that
+                    // this hit makes; the postfix clears it when the hit makes none.
                     stakeMultiplier = s_stakes[resource];
                 }
+            }
+
+            [HarmonyPostfix]
+            static void Aoe_OnHit_Postfix()
+            {
+                stakeMultiplier = -1;
             }
         }
 

@@ -28,7 +28,7 @@ public class Aoe : MonoBehaviour
     public HitData.DamageTypes m_damage;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void OnHit(Character character) => character.Damage(new HitData { m_damage = m_damage });
+    public void OnHit(Character character) => character?.Damage(new HitData { m_damage = m_damage });
 }
 
 public class Piece : MonoBehaviour

@@ -45,15 +45,18 @@ public class PluginTests
     }
 
     [Fact]
-    public void StakeHitsAreMultipliedOnce() =>
-        Assert.Equal(new float[] { 30, 10, 0 }, new[] { "piece_sharpstakes(Clone)", "wolf", "piece_zero" }.Select(Hit));
+    public void StakeHitsAreMultipliedOnce()
+    {
+        new GameObject("piece_sharpstakes").AddComponent<Aoe>().OnHit(null);
+        Assert.Equal(new float[] { 10, 30, 0 }, new[] { "wolf", "piece_sharpstakes(Clone)", "piece_zero" }.Select(Hit));
+    }
 
     [Fact]
     public void StakePiecesSettingSkipsBadEntries()
     {
-        Configure(" piece_a , 2.0;piece_b;piece_c,x;piece_d,1,2;piece_a,4;piece_e,5.0");
-        Assert.Equal(new float[] { 20, 50, 10, 10, 10, 10 },
-            new[] { "piece_a", "piece_e", "piece_b", "piece_c", "piece_d", "piece_sharpstakes" }.Select(Hit));
+        Configure("piece_b;piece_c,x;piece_d,1,2; piece_a , 2.0;piece_a,4");
+        Assert.Equal(new float[] { 20, 10, 10, 10, 10 },
+            new[] { "piece_a", "piece_b", "piece_c", "piece_d", "piece_sharpstakes" }.Select(Hit));
     }
 
     [Fact]

@@ -13,10 +13,7 @@ namespace soldavex.ModSdk
         public DelegatedConfigEntry(EventHandler changed, bool sourcedFromServer)
         {
             this.changed = changed;
-            SourcedFromServer = sourcedFromServer;
         }
-
-        public bool SourcedFromServer { get; }
 
         public ConfigEntry<T> ConfigEntry
         {
