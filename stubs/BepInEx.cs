@@ -63,8 +63,7 @@ namespace BepInEx.Configuration
             if (values.TryGetValue((section, key), out string text))
                 entry.SetSerialized(text);
             entries[(section, key)] = entry;
-            foreach (var bound in entries)
-                values[bound.Key] = Convert.ToString(bound.Value.BoxedValue, CultureInfo.InvariantCulture);
+            values[(section, key)] = Convert.ToString(entry.BoxedValue, CultureInfo.InvariantCulture);
             Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
             File.WriteAllLines(ConfigFilePath, values.GroupBy(v => v.Key.Section)
                 .SelectMany(s => s.Select(v => $"{v.Key.Key} = {v.Value}").Prepend($"[{s.Key}]")));
