@@ -148,7 +148,7 @@ namespace soldavex.ValheimMods
                     // the piece's materials.
                     foreach (Piece.Requirement req in __instance.m_resources)
                     {
-                        req.m_recover = true;;
+                        req.m_recover = true;
                     }
                 }
             }
@@ -166,10 +166,10 @@ namespace soldavex.ValheimMods
                 // configured key exactly.
                 if (Cfg.allowOnStone.Value && ghost != null && s_stakes.ContainsKey(ghost.name))
                 {
-                    var Piece = ghost.GetComponent<Piece>();
-                    Piece.m_groundOnly = false;
-                    Piece.m_notOnTiltingSurface = true;
-                    Piece.m_notOnWood = true;
+                    var piece = ghost.GetComponent<Piece>();
+                    piece.m_groundOnly = false;
+                    piece.m_notOnTiltingSurface = true;
+                    piece.m_notOnWood = true;
                 }
             }
         }
