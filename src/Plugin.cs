@@ -21,8 +21,8 @@ namespace soldavex.ValheimMods
 
         private static Dictionary<string, float> s_stakes = new Dictionary<string, float>();
         /// <summary>
-        /// Sentinel shared by the two patches: the Aoe prefix sets it and the Damage prefix uses it
-        /// and clears it back to -1.
+        /// Sentinel shared by the two patches: the Aoe prefix sets it, the Damage prefix uses it, and
+        /// either that or the Aoe postfix clears it back to -1.
         /// </summary>
         private static float stakeMultiplier = -1;
         private static Harmony harmony = null;
